@@ -1,0 +1,112 @@
+using UnityEngine;
+using System.Xml;
+using System.IO;
+using LePlatform.LePointShare;
+
+
+public class Menu : MonoBehaviour
+{
+    public GameObject m_PrefabHelp1;
+    public GameObject m_PrefabHelp2;
+    public GameObject m_PrefabHelp3;
+    public GameObject m_PrefabServerTip;
+
+    void Start()
+    {
+        Conf.Instance.InitMenu();
+
+        if (Screen.width == 960 && Screen.height == 540)
+        {
+            Unitil.SetY(m_goGetLePoint, -220);
+            Camera.main.transform.localPosition = new Vector3(0, 9, Camera.main.transform.localPosition.z);
+        }
+
+        GameObject go1 = GameObject.Find(@"/UI Root (3D)/PanelTopRight/Achievement");
+        UILabel label1 = go1.GetComponent<UILabel>();
+        label1.text = Conf.Instance.m_AchievementPool.GetScore().ToString();
+
+        GameObject go2 = GameObject.Find(@"/UI Root (3D)/PanelMusic");
+        
+        MusicDraggablePanel MusicInit = go2.GetComponent<MusicDraggablePanel>();
+        MusicInit.Init();
+
+        GameObject go3 = GameObject.Find(@"/UI Root (3D)/PanelAchievement");        
+        AchievementDraggablePanel AchievementInit = go3.GetComponent<AchievementDraggablePanel>();
+        AchievementInit.Init();
+
+        SetLePoint(); 
+     
+        if (!Conf.Instance.M4_tip_show_already) {
+            m_PrefabServerTip.SetActiveRecursively(true);
+            Conf.Instance.delM4();
+        }
+        Invoke("ShowChoise", 0.8f);
+    }
+
+
+    private void ShowChoise()
+    {
+        bool show1 = PlayerPrefs.GetInt("Menu_" + Conf.Instance.Ver + "_Help1", 0) == 1 ? false : true;
+        if (show1)
+        {
+            GameObject go = Unitil.AddChild(gameObject, m_PrefabHelp1, new Vector3(0, 0, -800));
+        }
+        else
+        {
+            show1 = PlayerPrefs.GetInt("Menu_" + Conf.Instance.Ver + "_Help2", 0) == 1 ? false : true;
+            if (show1)
+            {
+                GameObject go = Unitil.AddChild(gameObject, m_PrefabHelp2, new Vector3(0, 0, -800));
+            }
+            else
+            {
+                show1 = PlayerPrefs.GetInt("Menu_" + Conf.Instance.Ver + "_Help3", 0) == 1 ? false : true;
+                if (show1)
+                {
+                    GameObject go = Unitil.AddChild(gameObject, m_PrefabHelp3, new Vector3(0, 0, -800));
+                }
+            }
+        }
+    }
+    
+	public void OnBackClick()
+    {
+        MusicDraggablePanel script = Unitil.FindComponent<MusicDraggablePanel>("/UI Root (3D)/PanelMusic");
+        script.StopMuisc();
+        script.enabled = false;
+        Load.LoadScence(Scence.Title);
+
+    }
+    public void OnGetLePointClick()
+    {
+        Conf.Instance.OnGetLePoing();
+    }
+    public void SetLePoint()
+    {
+        GameObject goL = GameObject.Find(@"/UI Root (3D)/PanelTopLeft/LePoint");
+        goL.GetComponent<UILabel>().text = Conf.Instance.m_cdGlobal.GetLePoint().ToString();
+    }
+    public static string readXml(string strXML, string nodeName)
+    {
+        string nodeKey = string.Empty;
+        XmlTextReader reader = new XmlTextReader(new StringReader(strXML));
+        reader.XmlResolver = null;
+        while (reader.Read())
+        {
+            if (reader.NodeType == XmlNodeType.Element)
+                nodeKey = reader.Name;
+            else
+            {
+                if (reader.NodeType == XmlNodeType.Text
+                    && nodeKey.CompareTo(nodeName) == 0)
+                {
+                    return reader.Value;
+                }
+            }
+        }
+
+        return string.Empty;
+    }
+    public GameObject m_goGetLePoint;
+    private GameObject ta;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Splash : MonoBehaviour
+{
+		public void OnSplashFinished()
+		{
+				Destroy(gameObject);
+		}
+}
