@@ -21,7 +21,6 @@ public class PackedSprite : MonoBehaviour
 {
     public int frameCount = 20;
     public float framerate = 20f;
-    public bool playAnimOnStart = false;
 
     private bool m_bAnimating = false;
     private float m_fTime = 0f;
@@ -29,14 +28,6 @@ public class PackedSprite : MonoBehaviour
     public int CurFrame
     {
         get { return System.Math.Min((int)(m_fTime * framerate + 0.001f), frameCount - 1); }
-    }
-
-    void Start()
-    {
-        if (playAnimOnStart)
-        {
-            PlayAnim(0);
-        }
     }
 
     void Update()
