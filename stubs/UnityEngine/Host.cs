@@ -62,6 +62,7 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build) { s_Scenes[name] = build; }
         public static void KeyDown(KeyCode key) { s_Keys.Add(key); }
         public static void MakePrefab(GameObject go) { go.m_bPrefab = true; }
+        public static AudioClip BlankClip(string name) { return new AudioClip(new byte[0], name); }
 
         public static void Run(float seconds)
         {

@@ -9,6 +9,7 @@ public class Load : MonoBehaviour {
 
     void Start()
     {
+        Conf.Instance.InitLoad();
         GameObject go = GameObject.Find(@"Logo");
         if (m_Scence == Scence.Game || m_Scence == Scence.GameReplaySelf || m_Scence == Scence.GameReplayOther)
         {

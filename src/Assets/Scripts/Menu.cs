@@ -10,6 +10,7 @@ public class Menu : MonoBehaviour
     public GameObject m_PrefabHelp2;
     public GameObject m_PrefabHelp3;
     public GameObject m_PrefabServerTip;
+    public GameObject m_PrefabMenuAd;
 
     void Start()
     {
@@ -67,6 +68,13 @@ public class Menu : MonoBehaviour
                 }
             }
         }
+    }
+
+    // Conf.InitWebServiceMenu 存好菜单广告后发来
+    public void Ad()
+    {
+        ServerTip tip = Unitil.AddChild<ServerTip>(gameObject, m_PrefabMenuAd, -500);
+        tip.StartCoroutine(tip.Show(PlayerPrefs.GetString("WebService_" + Conf.Instance.Ver + "_MenuAD", string.Empty)));
     }
     
 	public void OnBackClick()
