@@ -388,7 +388,7 @@ public class Buy : MonoBehaviour
 					iCurVer = mi.ConfVer;
 				}
 				
-				if ( iCurVer < si.Conf1Ver )
+				if ( iCurVer < si.Conf2Ver )
 				{
 					bDownLoad = true;
 					

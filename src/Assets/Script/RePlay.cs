@@ -309,7 +309,7 @@ public class RePlay
 		lock(this)
 		{
 			Record.GameTime=fGameTime;
-			Record.Type=RecordType.Score;
+			Record.Type=type;
 			Record.Index=iScore;
 			Record.Pos=Pos;
 			Record.StartPos=Vector2.zero;
