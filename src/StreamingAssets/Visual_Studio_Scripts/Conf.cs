@@ -567,11 +567,11 @@ public class Conf : MonoBehaviour {
         string sVaildData = readXml(sXml, "string");
         string[] sRecv = sVaildData.Split(',');
         if (sRecv[0] == "SUCCESS") {
-            string strEncoding = Conf.Instance.m_ConfAndroid.Uuid + iLePoint + 3 + iPlatform + "SIGN_SALT_PLACEHOLDER";
+            string strEncoding = Conf.Instance.m_ConfAndroid.Uuid + Money + 3 + iPlatform + "SIGN_SALT_PLACEHOLDER";
             SHA1 sha1 = new SHA1CryptoServiceProvider();
             string strSHA1 = BitConverter.ToString(sha1.ComputeHash(Encoding.Default.GetBytes(strEncoding)));
             strSHA1 = strSHA1.Replace("-", string.Empty).ToLower();
-            WWW wwwWebService = NGUITools.OpenURL(m_strWeb + "/EarnLePoint?iLePoint=" + iLePoint + "&iEarnWay=" + 3 + "&strUserUuid=" + Conf.Instance.m_ConfAndroid.Uuid + "&iPlatform=" + iPlatform + "&strCode=" + strSHA1);
+            WWW wwwWebService = NGUITools.OpenURL(m_strWeb + "/EarnLePoint?iLePoint=" + Money + "&iEarnWay=" + 3 + "&strUserUuid=" + Conf.Instance.m_ConfAndroid.Uuid + "&iPlatform=" + iPlatform + "&strCode=" + strSHA1);
             Conf.Instance.m_ConfAndroid.ShowInfo("提示", "恭喜你,获得" + m_LePoint + "乐币.", "确定");
             Conf.Instance.m_cdGlobal.AddLePoint(m_LePoint);
             // 刷新UI
