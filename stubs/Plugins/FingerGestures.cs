@@ -43,6 +43,7 @@ public abstract class FingerGestures : MonoBehaviour
     }
 
     private Finger[] m_Fingers;
+    private System.Collections.Generic.List<System.Action> m_Input = new System.Collections.Generic.List<System.Action>();
 
     protected void Awake()
     {
@@ -62,7 +63,12 @@ public abstract class FingerGestures : MonoBehaviour
         return finger >= 0 && finger < m_Fingers.Length ? m_Fingers[finger] : null;
     }
 
-    public void Down(int finger, Vector2 pos)
+    // 入口: 输入先排队, 在本对象的 Update 里发出 (如真插件在帧内读触摸)
+    public void Down(int finger, Vector2 pos) { m_Input.Add(() => FingerDown(finger, pos)); }
+    public void Move(int finger, Vector2 pos) { m_Input.Add(() => FingerMove(finger, pos)); }
+    public void Up(int finger, Vector2 pos) { m_Input.Add(() => FingerUp(finger, pos)); }
+
+    private void FingerDown(int finger, Vector2 pos)
     {
         Finger f = Get(finger);
         if (f == null || f.m_bDown)
@@ -71,7 +77,7 @@ public abstract class FingerGestures : MonoBehaviour
         }
         f.m_bDown = true;
         f.m_bMoved = false;
-        f.m_bMovedFrame = false;
+        f.m_bMovedFrame = true;
         f.m_vPos = pos;
         f.m_vStart = pos;
         f.m_fDownTime = Time.time;
@@ -79,7 +85,7 @@ public abstract class FingerGestures : MonoBehaviour
         if (OnFingerDown != null) OnFingerDown(finger, pos);
     }
 
-    public void Move(int finger, Vector2 pos)
+    private void FingerMove(int finger, Vector2 pos)
     {
         Finger f = Get(finger);
         if (f == null || !f.m_bDown)
@@ -100,7 +106,7 @@ public abstract class FingerGestures : MonoBehaviour
         if (OnFingerDragMove != null) OnFingerDragMove(finger, pos, delta);
     }
 
-    public void Up(int finger, Vector2 pos)
+    private void FingerUp(int finger, Vector2 pos)
     {
         Finger f = Get(finger);
         if (f == null || !f.m_bDown)
@@ -120,6 +126,12 @@ public abstract class FingerGestures : MonoBehaviour
     // 按住不动的手指每帧发 OnFingerStationary
     protected void Update()
     {
+        System.Action[] input = m_Input.ToArray();
+        m_Input.Clear();
+        foreach (System.Action a in input)
+        {
+            a();
+        }
         if (m_Fingers == null)
         {
             return;
