@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -22,6 +23,9 @@ public abstract class GameTest : IDisposable
         Host.Output = s => { lock (Lines) Lines.Add(s); };
         Host.Resolve["www.musicbox-service.example"] = "127.0.0.1";
         Scenes.Register();
+        // 插件的静态手指事件不随引擎重置: 去掉上一个测试没结束的一局留下的处理函数
+        foreach (FieldInfo f in typeof(FingerGestures).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
     }
 
     public void Dispose()
@@ -46,6 +50,31 @@ public abstract class GameTest : IDisposable
 
     protected static void Until(Func<bool> done, float maxSeconds = 10) { Assert.True(Host.RunUntil(done, maxSeconds)); }
 
+    // 等工作线程或服务器: 每帧让出一点真实时间
+    protected static void Wait(Func<bool> done, float maxSeconds = 20)
+    {
+        Assert.True(Host.RunUntil(() =>
+        {
+            if (done()) return true;
+            System.Threading.Thread.Sleep(5);
+            return false;
+        }, maxSeconds));
+    }
+
+    // 歌曲库扫描完 (三首歌, 每首三个难度); 工作线程在加歌时枚举会抛异常, 当作还没好
+    protected static bool PoolReady()
+    {
+        try
+        {
+            MusicConf mc = Conf.Instance.m_MusicConfPool.GetMusicConf(3);
+            return mc != null && mc.Get(2) != null;
+        }
+        catch (InvalidOperationException)
+        {
+            return false;
+        }
+    }
+
     // 载入场景并等到场景脚本开始运行
     protected static void Load(string scene)
     {
@@ -58,7 +87,7 @@ public abstract class GameTest : IDisposable
     protected static void ToMenu()
     {
         Load("Title");
-        Until(() => Conf.Instance.m_MusicConfPool.GetMusicConf(3) != null);
+        Wait(PoolReady);
         Send("/UI Root (3D)", "OnMenuStartClick");
         Until(() => Application.loadedLevelName == "Menu");
         Host.Run(1);

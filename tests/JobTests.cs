@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -12,41 +11,7 @@ public class JobTests : GameTest
     const string Ui = "/UI Root (3D)";
     const string Count = Ui + "/PanelSong/PanelCount/";
 
-    // 插件的静态手指事件不随引擎重置: 去掉上一个测试没结束的一局留下的处理函数
-    public JobTests()
-    {
-        foreach (FieldInfo f in typeof(FingerGestures).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
-        {
-            if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
-        }
-    }
-
     #region helpers
-    // 歌曲库扫描完 (三首歌, 每首三个难度); 工作线程在加歌时枚举会抛异常, 当作还没好
-    static bool PoolReady()
-    {
-        try
-        {
-            MusicConf mc = Conf.Instance.m_MusicConfPool.GetMusicConf(3);
-            return mc != null && mc.Get(2) != null;
-        }
-        catch (InvalidOperationException)
-        {
-            return false;
-        }
-    }
-
-    // 等工作线程或服务器: 每帧让出一点真实时间
-    static void Wait(Func<bool> done, float maxSeconds = 20)
-    {
-        Assert.True(Host.RunUntil(() =>
-        {
-            if (done()) return true;
-            System.Threading.Thread.Sleep(5);
-            return false;
-        }, maxSeconds));
-    }
-
     // 重新启动: 新的引擎与 Conf, 同一个存储根目录
     static void Reboot()
     {
