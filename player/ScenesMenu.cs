@@ -18,18 +18,17 @@ public static partial class Scenes
         GameObject goAnim = B.Texture("Texture (AnimColorMove)", B.Go("PanelBK", root, 0, 0, 100), 854, 480).gameObject;
         B.Add<Anim>(goAnim).m_sPath = global::Anim.animPath.AnimColorMove;
 
-        // 歌曲轮: 每格高 125*0.8 = 100 (脚本每次自动移动 100); Reposition 把第二项放在 m_fCenter = -200,
-        // 脚本以 (clipRange.y + m_fCenter + 30) 为中心项位置, 所以容器上移 170, 裁剪中心 y = -30 正对中心项;
-        // 裁剪高 300 (中心项上下至少各两项), 内容边缘进入裁剪区时才换一项, 故能一直转
+        // 歌曲轮: 每格高 125*0.8 = 100 (脚本每次自动移动 100); 脚本以 (clipRange.y + m_fCenter + 30) 为中心项位置,
+        // Reposition 把中心项放在 m_fCenter, 故裁剪中心 y = -30; 裁剪区比内容 (8 项) 上下各小约 50, 每移一格都换一项
         GameObject goMusic = B.Go("PanelMusic", root, -200, 30);
-        B.Add<UIPanel>(goMusic).clipRange = new Vector4(40, -30, 600, 300);
+        B.Add<UIPanel>(goMusic).clipRange = new Vector4(40, -30, 600, 652);
         MusicDraggablePanel mdp = B.Add<MusicDraggablePanel>(goMusic);
         mdp.m_fCellHeight = 125;
         mdp.m_fCellSmall = 0.8f;
         mdp.m_alButton = B.Clip("Button");
         mdp.m_alMenuSelect = B.Clip("MenuSelect");
         mdp.m_PrefabRank = RankPrefab();
-        GameObject goItems = B.Go("Items", goMusic, 0, 170);
+        GameObject goItems = B.Go("Items", goMusic, 0, 320);
         for (int i = 0; i < 8; i++)
         {
             GameObject goItem = B.Go("item" + i, goItems);

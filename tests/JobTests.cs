@@ -239,6 +239,19 @@ public class JobTests : GameTest
         Until(() => Text(Count + "Seg") == "35");
         Assert.Equal("Lock", Sprite(Ui + "/PanelSong/Hard0/Value"));
 
+        // 经过空位回到第三首, 再经过空位到第一首: 开始按钮和歌曲的 Logo 都回来
+        foreach (int iDrag in new int[] { 90, -90, 90, 90 })
+        {
+            Player.Drag(Find(Ui + "/PanelMusic/Items/item0"), new Vector2(0, iDrag));
+            Host.Run(0.5f);
+            if (iDrag < 0 || Text(Count + "Seg") == "30")
+            {
+                Assert.NotNull(Find(Ui + "/PanelStart/BtnChoise"));
+                Assert.Equal(iDrag < 0 ? "Logo3" : "Logo1", Tex(Find<UITexture>(Ui + "/PanelSong/PanelLogo/Logo")));
+            }
+        }
+        Assert.Equal("30", Text(Count + "Seg"));
+
         Click(Ui + "/Back");
         Until(() => Application.loadedLevelName == "Title");
         Assert.Empty(Host.Exceptions);

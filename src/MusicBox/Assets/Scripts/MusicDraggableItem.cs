@@ -422,6 +422,7 @@ public class MusicDraggableItem : MonoBehaviour
             }
             SetStartBtnState(false);
             mp.m_bLastResource = true;
+            mp.m_iLastMusicID = iLastMusicID;
             m_utLogo.enabled = true;
             m_goStore.SetActiveRecursively(true);
         }
