@@ -152,6 +152,8 @@ public static class Player
         if (w is UILabel) sb.Append(" label=\"" + ((UILabel)w).text + "\"");
         if (w is UISprite) sb.Append(" sprite=" + ((UISprite)w).spriteName);
         if (w is UITexture) sb.Append(" texture=" + (((UITexture)w).material.mainTexture ? ((UITexture)w).material.mainTexture.name : "none"));
+        if (w != null && (w.color.r < 1 || w.color.g < 1 || w.color.b < 1 || w.color.a < 1)) sb.Append(" color=(" + w.color.r + "," + w.color.g + "," + w.color.b + "," + w.color.a + ")");
+        if (go.GetComponent<UISlider>() != null) sb.Append(" value=" + go.GetComponent<UISlider>().sliderValue);
         if (w != null && !w.enabled) sb.Append(" (off)");
         Console.WriteLine(sb.ToString());
         for (int i = 0; i < t.childCount; i++) ShowTree(t.GetChild(i), iDepth + 1);
