@@ -178,6 +178,12 @@ public static partial class Scenes
             B.Label(strNames[i], goUI, "0", i < 5 ? -150 : 150, 150 - (i % 5) * 40);
         }
         B.Sprite("Value", goUI, "Value1", 100, 100, 280, 150);
+        // 分数一闪一闪 (TweenColorForObects 要求 Rigidbody)
+        B.Add<Rigidbody>(root);
+        TweenColorForObects tco = B.Add<TweenColorForObects>(root);
+        tco.m_TweenColorObj = new GameObject[] { Unitil.FindChildGameObject(goUI, "Score") };
+        tco.from = new Color[] { new Color(1, 1, 1) };
+        tco.to = new Color[] { new Color(1, 0.8f, 0.2f) };
         B.Button("RePlay", goUI, root, "OnRePlayClick", -240, -160);
         B.Button("Restart", goUI, root, "OnRestartClick", -80, -160);
         B.Button("Exit", goUI, root, "OnExitClick", 80, -160);

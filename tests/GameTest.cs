@@ -50,15 +50,16 @@ public abstract class GameTest : IDisposable
 
     protected static void Until(Func<bool> done, float maxSeconds = 10) { Assert.True(Host.RunUntil(done, maxSeconds)); }
 
-    // 等工作线程或服务器: 每帧让出一点真实时间
+    // 等工作线程或服务器: 一帧一帧地走, 每帧让出一点真实时间, 最多等 maxSeconds 秒真实时间
     protected static void Wait(Func<bool> done, float maxSeconds = 20)
     {
-        Assert.True(Host.RunUntil(() =>
+        System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+        while (!done() && sw.Elapsed.TotalSeconds < maxSeconds)
         {
-            if (done()) return true;
-            System.Threading.Thread.Sleep(5);
-            return false;
-        }, maxSeconds));
+            Host.Step();
+            System.Threading.Thread.Sleep(2);
+        }
+        Assert.True(done());
     }
 
     // 歌曲库扫描完 (三首歌, 每首三个难度); 工作线程在加歌时枚举会抛异常, 当作还没好

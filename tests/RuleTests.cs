@@ -54,6 +54,7 @@ public class RuleTests : GameTest
     static int Won(int iHard = 0, int iValue = 1, int iScore = 1000, int iMaxHit = 0, int iMis = 0, int iHitBomb = 0, int iAllBomb = 0,
         int iCut = 0, int iAllCut = 0, int iFury = 0, int iAllFury = 0, int iTime = 0, int iAllTime = 0, bool b12 = false)
     {
+        Wait(PoolReady);
         return Conf.Instance.m_AchievementPool.Result(iHard, iValue, iScore, 10, iMaxHit, iMis, iHitBomb, 0, iTime, iFury, iCut,
             1000, 10, 10, iAllBomb, 0, iAllTime, iAllFury, iAllCut, b12);
     }
