@@ -11,7 +11,6 @@ namespace UnityEngine
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-        public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
         public override string ToString() { return "(" + x + ", " + y + ")"; }
     }
 
@@ -72,8 +71,6 @@ namespace UnityEngine
         }
         public Vector3 min { get { return m_vMin; } }
         public Vector3 max { get { return m_vMax; } }
-        public Vector3 center { get { return (m_vMin + m_vMax) * 0.5f; } }
-        public Vector3 size { get { return m_vMax - m_vMin; } }
     }
 
     public static class Mathf
