@@ -13,6 +13,7 @@ public static class Player
 {
     static ConcurrentQueue<string> s_Commands = new ConcurrentQueue<string>();
     static volatile bool s_bInputEnded;
+    static bool s_bPaused; // 应用在后台: 不跑帧
 
     public static void Main()
     {
@@ -41,7 +42,7 @@ public static class Player
                 try { bQuit = Command(strCmd.Trim(), ref iWaitFrames); }
                 catch (Exception e) { Console.WriteLine("[player] " + e.Message); }
             }
-            Host.Step();
+            if (!s_bPaused) Host.Step();
             if (iWaitFrames > 0) iWaitFrames--;
             else if (s_bInputEnded && s_Commands.IsEmpty) bQuit = true;
             fNext += Host.DeltaTime;
@@ -61,8 +62,8 @@ public static class Player
         {
             case "quit": return true;
             case "wait": iWaitFrames = (int)Math.Round(Num(args[1]) / Host.DeltaTime); break;
-            case "pause": Host.ApplicationPause(true); break;
-            case "resume": Host.ApplicationPause(false); break;
+            case "pause": s_bPaused = true; Host.ApplicationPause(true); break;
+            case "resume": s_bPaused = false; Host.ApplicationPause(false); break;
             case "key": Host.KeyDown(KeyCode.Escape); break;
             case "click": Click(Object(strRest)); break;
             case "drag":
