@@ -62,18 +62,11 @@ public abstract class GameTest : IDisposable
         Assert.True(done());
     }
 
-    // 歌曲库扫描完 (三首歌, 每首三个难度); 工作线程在加歌时枚举会抛异常, 当作还没好
+    // 歌曲库扫描完 (三首歌, 每首三个难度)
     protected static bool PoolReady()
     {
-        try
-        {
-            MusicConf mc = Conf.Instance.m_MusicConfPool.GetMusicConf(3);
-            return mc != null && mc.Get(2) != null;
-        }
-        catch (InvalidOperationException)
-        {
-            return false;
-        }
+        MusicConf mc = Conf.Instance.m_MusicConfPool.GetMusicConf(3);
+        return mc != null && mc.Get(2) != null;
     }
 
     // 载入场景并等到场景脚本开始运行

@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -144,6 +146,23 @@ public class JobTests : GameTest
         // 下次启动读回存档: 登录次数加一
         Reboot();
         Assert.Equal(2, Conf.Instance.m_cdGlobal.GetLogonCount());
+
+        // 工作线程把 300 首歌加进歌曲库时, 主线程一直在读它
+        string strXML = MusicBox.ConfSecret.Decrypt(File.ReadAllBytes(Root + "MiteNo/Musicbox/Game1A_E.jar"));
+        ICryptoTransform des = DES.Create().CreateEncryptor(Encoding.ASCII.GetBytes("MBXCHART"), new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+        for (int i = 100; i < 400; i++)
+        {
+            byte[] buf = Encoding.UTF8.GetBytes(strXML.Replace("ID=\"1\"", "ID=\"" + i + "\""));
+            File.WriteAllBytes(Root + "MiteNo/Musicbox/Game" + i + "A_E.jar", des.TransformFinalBlock(buf, 0, buf.Length));
+        }
+        Host.Reset();
+        MusicConfPool pool = Conf.Instance.m_MusicConfPool;
+        System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+        while (pool.GetCount() < 303 && sw.Elapsed.TotalSeconds < 20)
+        {
+            Assert.Null(pool.GetMusicConf(0));
+        }
+        Assert.Equal(303, pool.GetCount());
     }
 
     [Fact]
@@ -249,6 +268,12 @@ public class JobTests : GameTest
                 Assert.NotNull(Find(Ui + "/PanelStart/BtnChoise"));
                 Assert.Equal(iDrag < 0 ? "Logo3" : "Logo1", Tex(Find<UITexture>(Ui + "/PanelSong/PanelLogo/Logo")));
             }
+            // 大 Logo 用过的小 Logo 缓存没被销毁
+            for (int i = 0; i < items.childCount; i++)
+            {
+                MusicDraggableItem mdi = items.GetChild(i).GetComponent<MusicDraggableItem>();
+                if (mdi.Index >= 0) Assert.Equal("Logo" + (mdi.Index + 1), Tex(mdi.m_utLogoSmall));
+            }
         }
         Assert.Equal("30", Text(Count + "Seg"));
 
@@ -328,6 +353,13 @@ public class JobTests : GameTest
         Assert.Equal(0, hit.Count);
         Assert.Equal(string.Empty, Text(Ui + "/PanelHit/Hit"));
         Assert.True(Find<UISlider>(Ui + "/PanelUI/Progress/Progress Bar").sliderValue > 0.25f);
+
+        // 切拍子落在放过动画的按钮上 (按钮 7 点过): 放自己的切动画, 到时没切就算漏
+        BeatButton b7 = Beat(7);
+        b7.Start(BeatType.Cut, 0, 1000, 100, false, 150, false, 0);
+        Host.Step();
+        Assert.NotNull(Unitil.FindChildGameObject(b7.gameObject, "AnimBeatCut(Clone)"));
+        Until(() => !b7.Playing, 2);
         Assert.Empty(Host.Exceptions);
     }
 
@@ -607,11 +639,16 @@ public class JobTests : GameTest
         Assert.Equal("VerAd", Tex(Find<UITexture>(Ui + "/PanelServerTip/Tip")));
         Wait(() => Find(Ui + "/MenuAd(Clone)") != null);
         Assert.Equal("MenuAd", Tex(Unitil.FindChildTransformComponent<UITexture>(Find(Ui + "/MenuAd(Clone)"), "Tip")));
+        // 空位的公告图只改大 Logo 自己那一次的大小
+        UITexture logo = Find<UITexture>(Ui + "/PanelSong/PanelLogo/Logo");
+        Assert.Equal("Logo1", Tex(logo));
+        Assert.Equal(new Vector3(128, 128, 1), logo.transform.localScale);
 
         Player.Drag(Find(Ui + "/PanelMusic/Items/item0"), new Vector2(0, -90));
         Until(() => Find(Ui + "/PanelSong/Store/Ad") != null);
         Host.Run(0.5f);
-        Assert.Equal("NoticeInfo", Tex(Find<UITexture>(Ui + "/PanelSong/PanelLogo/Logo")));
+        Assert.Equal("NoticeInfo", Tex(logo));
+        Assert.Equal(new Vector3(319.5f, 214, 1), logo.transform.localScale);
         Click(Ui + "/PanelSong/Store/Ad");
         Wait(() => Saw("[url] http://www.musicbox-service.example:8080/files/baoad.html"));
         Assert.Empty(Host.Exceptions);

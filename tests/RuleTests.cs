@@ -126,7 +126,7 @@ public class RuleTests : GameTest
         string strSegs = string.Empty;
         for (int i = 0; i < types.Length; i++)
         {
-            strSegs += Seg(3000 + i * 500, types[i], i, 99);
+            strSegs += Seg(3000 + i * 500, types[i], i, 100);
         }
         MusicConfItem item = Chart(9, 0, strSegs);
         int iScore = 0, iSeg = 0, iNormal = 0, iBomb = 0, iGlide = 0, iTime = 0, iFury = 0, iCut = 0;
@@ -140,7 +140,7 @@ public class RuleTests : GameTest
         item.Get(ref iScore, ref iSeg, ref iNormal, ref iBomb, ref iGlide, ref iTime, ref iFury, ref iCut);
         Assert.Equal(new[] { 800, 8, 4, 0, 1, 1, 1, 1 }, new[] { iScore, iSeg, iNormal, iBomb, iGlide, iTime, iFury, iCut });
 
-        // BombPer 99: Random.Range(0,100) <= 99 is always a bomb
+        // BombPer 100: Random.Range(0,100) < 100 is always a bomb
         item.UseBomb = true;
         item.Play();
         segs = Segs(item);
@@ -163,7 +163,7 @@ public class RuleTests : GameTest
         List<MusicSeg> segs = Segs(item);
         List<MusicSeg> rb = segs.FindAll(s => s.Type == BeatType.RandBomb);
         List<MusicSeg> rnb = segs.FindAll(s => s.Type == BeatType.RandNormalBomb);
-        // BombPer 29 / 69 -> 30% / 70% bombs (<= BombPer out of 0..99)
+        // BombPer 29 / 69 -> 29% / 69% bombs (< BombPer out of 0..99)
         Assert.InRange(rb.FindAll(s => s.ShowType == BeatType.Bomb).Count, 40, 80);
         Assert.InRange(rnb.FindAll(s => s.ShowType == BeatType.Bomb).Count, 120, 160);
         Assert.DoesNotContain(segs, s => s.ShowType != BeatType.Bomb && s.ShowType != BeatType.Normal);
@@ -311,9 +311,10 @@ public class RuleTests : GameTest
         Assert.Equal(6, Won(iScore: 100));
         Assert.Equal(-1, Won(iScore: 100));
         Assert.Equal(3, Won(iValue: 5, iMis: 3));           // the diamond badge comes first
-        Assert.Equal(-1, Won(iValue: 5, iMis: 2));          // 20% misses
-        Assert.Equal(7, Won(iValue: 5, iMis: 3));           // 30%
-        Assert.Equal(-1, Won(iValue: 5, iMis: 3));
+        Assert.Equal(-1, Won(iHard: 2, iValue: 5, iMis: 2)); // 20% misses
+        Assert.Equal(-1, Won(iHard: 1, iValue: 5, iMis: 3)); // 30% in a normal song
+        Assert.Equal(7, Won(iHard: 2, iValue: 5, iMis: 3));  // 30% in a hard song
+        Assert.Equal(-1, Won(iHard: 2, iValue: 5, iMis: 3));
         Assert.Equal(-1, Won(iHard: 1, iMis: 1));
         Assert.Equal(19, Won(iHard: 1));
         Assert.Equal(-1, Won(iHard: 1));
@@ -340,15 +341,15 @@ public class RuleTests : GameTest
     {
         AchievementPool pool = Conf.Instance.m_AchievementPool;
         Host.Step();
-        Assert.False(pool.Achievement12(true, 200));        // the minute starts
+        Assert.False(pool.Achievement12(true, 1));          // the minute starts
         Host.Run(59);
-        Assert.False(pool.Achievement12(true, 400));
-        Host.Run(2);
         Assert.False(pool.Achievement12(true, 199));
         Assert.True(pool.Achievement12(true, 200));
+        Host.Run(2);
+        Assert.False(pool.Achievement12(true, 300));        // past the minute
         pool.Achievement12(false, 0);
-        Assert.False(pool.Achievement12(true, 300));
-        Host.Run(61);
+        Assert.False(pool.Achievement12(true, 100));        // a miss starts a new minute
+        Host.Run(30);
         Assert.True(pool.Achievement12(true, 300));
 
         Assert.Equal(-1, Won(b12: false));

@@ -57,6 +57,7 @@ public class StoreGlideItemDownLoad : MonoBehaviour
 				if (!string.IsNullOrEmpty(www.error)) {
 						ulInfo.text = "歌曲下载安装失败.";
 						usProgressBar.gameObject.SetActiveRecursively(false);
+						www.Dispose();
 						yield break;
 				}
 		
@@ -74,6 +75,7 @@ public class StoreGlideItemDownLoad : MonoBehaviour
 						if (!Conf.SaveMusicFile(si.NameFile, www, true)) {
 								ulInfo.text = "歌曲下载安装失败.";
 								usProgressBar.gameObject.SetActiveRecursively(false);
+								www.Dispose();
 								yield break;
 						}
 						www.Dispose();
@@ -94,6 +96,7 @@ public class StoreGlideItemDownLoad : MonoBehaviour
 				if (!string.IsNullOrEmpty(www.error)) {
 						ulInfo.text = "歌曲下载安装失败.";
 						usProgressBar.gameObject.SetActiveRecursively(false);
+						www.Dispose();
 						yield break;
 				}
 		
@@ -111,6 +114,7 @@ public class StoreGlideItemDownLoad : MonoBehaviour
 						if (!Conf.SaveMusicFile(si.LogoFile, www, true)) {
 								ulInfo.text = "歌曲下载安装失败.";
 								usProgressBar.gameObject.SetActiveRecursively(false);
+								www.Dispose();
 								yield break;
 						}
 						www.Dispose();

@@ -58,8 +58,7 @@ public class StorePool : MonoBehaviour
 
 				bool bSuccess = false;
 				if (string.IsNullOrEmpty(www.error)) {
-						InitXML(www.text);
-						bSuccess = true;
+						bSuccess = InitXML(www.text);
 				}
 				
 				if (bSuccess) {
@@ -77,7 +76,7 @@ public class StorePool : MonoBehaviour
 				}
 		}
 		
-		public void InitXML(string strXML)
+		public bool InitXML(string strXML)
 		{
 				m_arMusics.Clear();
 				try {
@@ -155,7 +154,9 @@ public class StorePool : MonoBehaviour
 								}
 						}
 				} catch {
+						return false;
 				}
+				return true;
 		}
 		
 		public int Count()

@@ -124,7 +124,7 @@ public class MusicSeg {
 		m_bNoGreate = false;
 		
 		int iPer = Random.Range(0, 100);
-		if(iPer<=m_iCritPer)
+		if(iPer<m_iCritPer)
 		{
 			m_bShowCrit = true;
 		}
@@ -139,7 +139,7 @@ public class MusicSeg {
 		m_bHide = false;
 		
 		int iPer = Random.Range(0, 100);
-		if(iPer<=m_iCritPer)
+		if(iPer<m_iCritPer)
 		{
 			m_bShowCrit = true;
 		}

@@ -72,6 +72,7 @@ public class RankNet:MiteNoNet
 	{
 		if(!Login())
 		{
+			m_ClientSocket.Close();
 			Progress=-1;
 			return;
 		}
@@ -79,9 +80,11 @@ public class RankNet:MiteNoNet
 		
 		if(!UpRankLoad())
 		{
+			m_ClientSocket.Close();
 			Progress=-1;
 			return;
 		}
+		m_ClientSocket.Close();
 		Progress=10;
 	}
 	

@@ -244,7 +244,7 @@ public class RePlay
 			return false;
 		}
 		
-		if(strXML.Length==0) return true;
+		if(strXML.Length==0) return false;
 		
 		try
 		{

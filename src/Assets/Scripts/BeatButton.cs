@@ -741,6 +741,7 @@ public class BeatButton : MonoBehaviour
         {
             m_goAnim.StopAnim();
             GameObject.DestroyObject(m_goAnim.gameObject);
+            m_goAnim = null;
         }
         if (m_ulFuryCount != null)
         {

@@ -23,7 +23,7 @@ public class ClickChgSprite : MonoBehaviour
         {
             m_usBtnBg.spriteName = m_sNorBtnBgSpriteName;
             Unitil.SetScaleXY(m_usBtnBg.gameObject, m_vtNorBtnBgScaleXY.x, m_vtNorBtnBgScaleXY.y);
-            
+            Unitil.SetXY(m_usBtnBg.gameObject, 0, 0);
         }
 
         m_usBtnBg.MakePixelPerfect();

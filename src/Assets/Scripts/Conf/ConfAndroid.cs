@@ -197,7 +197,7 @@ public class ConfAndroid
 	{
 		if (Application.platform == RuntimePlatform.Android)
 		{
-			AndroidJavaClass ajc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+			using (AndroidJavaClass ajc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
 			using (AndroidJavaObject curActivity = ajc.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
 				curActivity.Call("LoginAndSend", curActivity);

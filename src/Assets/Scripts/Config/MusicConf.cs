@@ -70,11 +70,12 @@ public class MusicConf
             return true;
         }
 
-        m_ConfItems[iHard] = new MusicConfItem();
-        if (false == m_ConfItems[iHard].Load(conf, strFile, m_iID, iHard, iAchievement, iConfVer, iStore, iLevels0, iLevels1, iLevels2, iLevels3, iLevels4, iSegCount))
+        MusicConfItem item = new MusicConfItem();
+        if (false == item.Load(conf, strFile, m_iID, iHard, iAchievement, iConfVer, iStore, iLevels0, iLevels1, iLevels2, iLevels3, iLevels4, iSegCount))
         {
             return false;
         }
+        m_ConfItems[iHard] = item;
 
         m_strName = strName;
         m_strSound = strSound;

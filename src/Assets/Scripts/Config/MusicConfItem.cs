@@ -447,7 +447,7 @@ public class MusicConfItem
                 else
                 {
                     int iRand = Random.Range(0, 100);
-                    if (iRand <= seg.TypeValue)
+                    if (iRand < seg.TypeValue)
                     {
                         seg.ShowType = BeatType.Bomb;
                     }
@@ -468,7 +468,7 @@ public class MusicConfItem
                 else
                 {
                     int iRand = Random.Range(0, 100);
-                    if (iRand <= seg.TypeValue)
+                    if (iRand < seg.TypeValue)
                     {
                         seg.ShowType = BeatType.Bomb;
                     }

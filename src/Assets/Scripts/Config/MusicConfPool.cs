@@ -137,7 +137,10 @@ public class MusicConfPool
                 return false;
             }
 
-            return Add(strFile, strXML);
+            lock (this)
+            {
+                return Add(strFile, strXML);
+            }
         }
         catch
         {
@@ -258,7 +261,9 @@ public class MusicConfPool
             return false;
         }
 
-        m_arMusics.Add(obj);
+        ArrayList arMusics = new ArrayList(m_arMusics);
+        arMusics.Add(obj);
+        m_arMusics = arMusics;
         return true;
     }
 
@@ -282,12 +287,11 @@ public class MusicConfPool
         try
         {
             byte[] aryFile = asset.bytes;
-            FileStream fs = new FileStream(strFile, FileMode.Create);
-            fs.Write(aryFile, 0, aryFile.Length);
-            fs.Close();
+            File.WriteAllBytes(strFile, aryFile);
         }
         catch
         {
+            try { File.Delete(strFile); } catch { }
         }
     }
 
@@ -518,12 +522,11 @@ public class MusicConfPool
         try
         {
             byte[] aryFile = asset.bytes;
-            FileStream fs = new FileStream(strFile, FileMode.Create);
-            fs.Write(aryFile, 0, aryFile.Length);
-            fs.Close();
+            File.WriteAllBytes(strFile, aryFile);
         }
         catch
         {
+            try { File.Delete(strFile); } catch { }
         }
     }
 }

@@ -269,7 +269,10 @@ public class MusicDraggableItem : MonoBehaviour
 
         Unitil.ReTexturePer(utTip, www.texture, m_ColorDefault, w, h);
 
-        m_utLogo.transform.localScale = new Vector3(319.5f, 214, 1);
+        if (utTip == m_utLogo)
+        {
+            m_utLogo.transform.localScale = new Vector3(319.5f, 214, 1);
+        }
     }
 
     /// <summary>
@@ -328,6 +331,7 @@ public class MusicDraggableItem : MonoBehaviour
         if (bIsLogoSave)
         {
             Unitil.ReTexturePer(m_utLogo, m_txLogoSmallSave[iIndex], m_ColorDefault, 1, 1);
+            mp.m_bLastResource = true;
         }
         else
         {
@@ -364,9 +368,10 @@ public class MusicDraggableItem : MonoBehaviour
             yield break;
         }
 
-        Unitil.ReTexturePer(m_utLogoSmall, wwwLogo.texture, m_ColorDefault, 0.5f, 0.5f);
+        Texture2D txLogo = wwwLogo.texture;
+        Unitil.ReTexturePer(m_utLogoSmall, txLogo, m_ColorDefault, 0.5f, 0.5f);
 
-        m_txLogoSmallSave[iIndex] = wwwLogo.texture;
+        m_txLogoSmallSave[iIndex] = txLogo;
         yield break;
     }
 

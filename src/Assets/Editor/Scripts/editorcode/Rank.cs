@@ -185,6 +185,7 @@ public class Rank : MonoBehaviour
                 }
             default:
                 {
+                    m_RankType = RankType.GetRank;
                     m_goLoad.SetActiveRecursively(false);
                     m_goUI.SetActiveRecursively(true);
                     InitRank();
@@ -254,7 +255,7 @@ public class Rank : MonoBehaviour
         {
             iMaxPage = iMaxPage + 1;
         }
-        int iMin = Mathf.Min(m_iPage + 1, iMaxPage - 1);
+        int iMin = Mathf.Max(Mathf.Min(m_iPage + 1, iMaxPage - 1), 0);
         m_goLeft.SetActiveRecursively(true);
         m_goRight.SetActiveRecursively(false);
         if (m_iPage == iMin)

@@ -132,7 +132,7 @@ public class Hit : MonoBehaviour {
 			
 			SetHeard(m_iUnClickCount);
 			
-			m_bAchievement12 = Conf.Instance.m_AchievementPool.Achievement12(true, m_iCount);
+			if (Conf.Instance.m_AchievementPool.Achievement12(true, m_iCount)) m_bAchievement12 = true;
 		}
 	}
 	

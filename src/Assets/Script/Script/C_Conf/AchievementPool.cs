@@ -96,7 +96,7 @@ public class AchievementPool
             m_fTime = 0.0f;
         }
 
-        if (iHitCount >= 200 && m_fTime != 0.0f && (Time.time - m_fTime) >= 60.0f)
+        if (iHitCount >= 200 && m_fTime != 0.0f && (Time.time - m_fTime) <= 60.0f)
         {
             return true;
         }
@@ -161,7 +161,7 @@ public class AchievementPool
         }
 
         get = m_ConfItems[7] as AchievementItem;
-        if (!get.Success && iValue == 5 && ((float)iMis / (float)iAllSeg) >= 0.3f)
+        if (!get.Success && iValue == 5 && iHard == 2 && ((float)iMis / (float)iAllSeg) >= 0.3f)
         {
             get.Win();
             return 7;
