@@ -69,6 +69,15 @@ public abstract class GameTest : IDisposable
         return mc != null && mc.Get(2) != null;
     }
 
+    // 谱子加密 (ConfSecret.Decrypt 的反向)
+    protected static byte[] EncryptChart(string strXML)
+    {
+        byte[] buf = System.Text.Encoding.UTF8.GetBytes(strXML);
+        System.Security.Cryptography.ICryptoTransform des = System.Security.Cryptography.DES.Create()
+            .CreateEncryptor(System.Text.Encoding.ASCII.GetBytes("MBXCHART"), new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+        return des.TransformFinalBlock(buf, 0, buf.Length);
+    }
+
     // 载入场景并等到场景脚本开始运行
     protected static void Load(string scene)
     {

@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -149,11 +147,9 @@ public class JobTests : GameTest
 
         // 工作线程把 300 首歌加进歌曲库时, 主线程一直在读它
         string strXML = MusicBox.ConfSecret.Decrypt(File.ReadAllBytes(Root + "MiteNo/Musicbox/Game1A_E.jar"));
-        ICryptoTransform des = DES.Create().CreateEncryptor(Encoding.ASCII.GetBytes("MBXCHART"), new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
         for (int i = 100; i < 400; i++)
         {
-            byte[] buf = Encoding.UTF8.GetBytes(strXML.Replace("ID=\"1\"", "ID=\"" + i + "\""));
-            File.WriteAllBytes(Root + "MiteNo/Musicbox/Game" + i + "A_E.jar", des.TransformFinalBlock(buf, 0, buf.Length));
+            File.WriteAllBytes(Root + "MiteNo/Musicbox/Game" + i + "A_E.jar", EncryptChart(strXML.Replace("ID=\"1\"", "ID=\"" + i + "\"")));
         }
         Host.Reset();
         MusicConfPool pool = Conf.Instance.m_MusicConfPool;

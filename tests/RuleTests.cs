@@ -3,8 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -32,9 +30,7 @@ public class RuleTests : GameTest
         string strXML = "<Music><Set ID=\"" + iID + "\" Name=\"Name1\" Sound=\"Sound1\" Logo=\"Logo1\" Time=\"30000\" Hard=\"" + iHard
             + "\" Achievement=\"0\" Level0=\"100\" Level1=\"200\" Level2=\"300\" Level3=\"400\" Level4=\"500\" Ver=\"152\" ConfVer=\"1\" Store=\"0\"/>"
             + strSegs + "</Music>";
-        byte[] buf = Encoding.UTF8.GetBytes(strXML);
-        ICryptoTransform des = DES.Create().CreateEncryptor(Encoding.ASCII.GetBytes("MBXCHART"), new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
-        File.WriteAllBytes(strFile, des.TransformFinalBlock(buf, 0, buf.Length));
+        File.WriteAllBytes(strFile, EncryptChart(strXML));
         Assert.True(Pool.Add(strFile));
         return Pool.GetMusicConfItem(iID, iHard);
     }
