@@ -12,8 +12,8 @@ public class StoreGlidePanel : MonoBehaviour
 		public UISlicedSprite m_usType3;
 		public UISlicedSprite m_usType4;
 		private StorePool m_StorePool;
-		private UILabel m_stPage1;
-		private UILabel m_stPage2;
+		private UILabel m_ulPage1;
+		private UILabel m_ulPage2;
 		private GameObject m_goLeft;
 		private GameObject m_goRight;
 		private UILabel m_ulLePoint;
@@ -31,8 +31,8 @@ public class StoreGlidePanel : MonoBehaviour
 		void Start ()
 		{
 				m_StorePool = Unitil.FindComponent<StorePool>("/UI Root (3D)");
-				m_stPage1 = Unitil.FindComponent<UILabel>("/UI Root (3D)/Panel/Page1");
-				m_stPage2 = Unitil.FindComponent<UILabel>("/UI Root (3D)/Panel/Page2");
+				m_ulPage1 = Unitil.FindComponent<UILabel>("/UI Root (3D)/Panel/Page1");
+				m_ulPage2 = Unitil.FindComponent<UILabel>("/UI Root (3D)/Panel/Page2");
 				m_goLeft = GameObject.Find("/UI Root (3D)/Panel/Left");
 				m_goRight = GameObject.Find("/UI Root (3D)/Panel/Right");
 				m_ulLePoint = Unitil.FindComponent<UILabel>("/UI Root (3D)/Panel/LePoint/LePoint");
@@ -43,8 +43,8 @@ public class StoreGlidePanel : MonoBehaviour
 		
 		public void OnType1Click()
 		{
-				m_stPage1.text = "0";
-				m_stPage2.text = "0";
+				m_ulPage1.text = "0";
+				m_ulPage2.text = "0";
 				for (int i=0; i<m_Items.Length; i++) {
 						StoreGlideItem sg = m_Items[i];
 						sg.Init();
@@ -58,8 +58,8 @@ public class StoreGlidePanel : MonoBehaviour
 		
 		public void OnType2Click()
 		{
-				m_stPage1.text = "0";
-				m_stPage2.text = "0";
+				m_ulPage1.text = "0";
+				m_ulPage2.text = "0";
 				for (int i=0; i<m_Items.Length; i++) {
 						StoreGlideItem sg = m_Items[i];
 						sg.Init();
@@ -73,8 +73,8 @@ public class StoreGlidePanel : MonoBehaviour
 		
 		public void OnType3Click()
 		{
-				m_stPage1.text = "0";
-				m_stPage2.text = "0";
+				m_ulPage1.text = "0";
+				m_ulPage2.text = "0";
 				for (int i=0; i<m_Items.Length; i++) {
 						StoreGlideItem sg = m_Items[i];
 						sg.Init();
@@ -88,8 +88,8 @@ public class StoreGlidePanel : MonoBehaviour
 		
 		public void OnType4Click()
 		{
-				m_stPage1.text = "0";
-				m_stPage2.text = "0";
+				m_ulPage1.text = "0";
+				m_ulPage2.text = "0";
 				for (int i=0; i<m_Items.Length; i++) {
 						StoreGlideItem sg = m_Items[i];
 						sg.Init();
@@ -233,8 +233,8 @@ public class StoreGlidePanel : MonoBehaviour
 		private void InitPage()
 		{
 				if (m_StorePool.Count() == 0) {
-						m_stPage1.text = "0";
-						m_stPage2.text = "0";
+						m_ulPage1.text = "0";
+						m_ulPage2.text = "0";
 					
 						m_goLeft.SetActiveRecursively(false);
 						m_goRight.SetActiveRecursively(false);
@@ -253,20 +253,20 @@ public class StoreGlidePanel : MonoBehaviour
 			
 				int iPage2 = m_StorePool.Count() / m_Items.Length + iPage1;
 			
-				m_stPage1.text = iPage0.ToString();
-				m_stPage2.text = iPage2.ToString();
+				m_ulPage1.text = iPage0.ToString();
+				m_ulPage2.text = iPage2.ToString();
 			
-				bool zLeft = true;
-				bool zRight = true;
+				bool bLeft = true;
+				bool bRight = true;
 				if (iPage0 == 1) {
-						zLeft = false;
+						bLeft = false;
 				}
 				if (iPage0 == iPage2) {
-						zRight = false;
+						bRight = false;
 				}
 
-				m_goLeft.SetActiveRecursively(zLeft);
-				m_goRight.SetActiveRecursively(zRight);
+				m_goLeft.SetActiveRecursively(bLeft);
+				m_goRight.SetActiveRecursively(bRight);
 		}
 		
 		public void OnPressMsg(MoveType PressMoveType)

@@ -11,7 +11,7 @@ public class StorePool : MonoBehaviour
 		private int m_iType;
 		
 		private GameObject m_goLoadStore;
-		private UISprite m_gusTip;
+		private UISprite m_usTip;
 		private GameObject m_goBomb;
 		private GameObject m_goLoop;
 		private GameObject m_goOK;
@@ -36,14 +36,14 @@ public class StorePool : MonoBehaviour
 						m_goLoadStore = Unitil.AddChild(gameObject, m_PrefabLoadStore, new Vector3(0.0f, 0.0f, -500.0f));
 						Unitil.FindChildTransformComponent<UIButtonMessage>(m_goLoadStore, "OK").target = gameObject;
 						Unitil.FindChildTransformComponent<UIButtonMessage>(m_goLoadStore, "Cancel").target = gameObject;
-						m_gusTip = Unitil.FindChildTransformComponent<UISprite>(m_goLoadStore, "LoadTip");
+						m_usTip = Unitil.FindChildTransformComponent<UISprite>(m_goLoadStore, "LoadTip");
 						m_goBomb = Unitil.FindChildGameObject(m_goLoadStore, "Sprite (GetStoreBomb)");
 						m_goLoop = Unitil.FindChildGameObject(m_goLoadStore, "Sprite (Loop)");
 						m_goOK = Unitil.FindChildGameObject(m_goLoadStore, "OK");
 						m_goCancel = Unitil.FindChildGameObject(m_goLoadStore, "Cancel");
 				}
-				m_gusTip.spriteName = "LoadTip1";
-				m_gusTip.MakePixelPerfect();
+				m_usTip.spriteName = "LoadTip1";
+				m_usTip.MakePixelPerfect();
 				m_goBomb.SetActiveRecursively(false);
 				m_goLoop.SetActiveRecursively(true);
 				m_goOK.SetActiveRecursively(false);
@@ -67,8 +67,8 @@ public class StorePool : MonoBehaviour
 						m_goLoadStore = null;
 						Conf.Instance.DelTip();
 				} else {
-						m_gusTip.spriteName = "LoadTip2";
-						m_gusTip.MakePixelPerfect();
+						m_usTip.spriteName = "LoadTip2";
+						m_usTip.MakePixelPerfect();
 						m_goBomb.SetActiveRecursively(true);
 						m_goLoop.SetActiveRecursively(false);
 						m_goOK.SetActiveRecursively(true);

@@ -27,8 +27,8 @@ public class BeatButton : MonoBehaviour
     private BeatType m_Type = BeatType.None;
     private Game m_Game;
 
-    private PackedSprite m_goAnim;
-    private PackedSprite m_goAnimProgress;
+    private PackedSprite m_psAnim;
+    private PackedSprite m_psAnimProgress;
     private UILabel m_ulFuryCount;
     private UISprite m_usBK;
     private bool m_bPlaying = false;
@@ -357,7 +357,7 @@ public class BeatButton : MonoBehaviour
 
     private void PlayNormal(int iTimeSpan)
     {
-        m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatNormal, iTimeSpan, 0, 0);
+        m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatNormal, iTimeSpan, 0, 0);
         Invoke("AnimComplete", (iTimeSpan / 1000f) + 0.01f);
     }
 
@@ -372,7 +372,7 @@ public class BeatButton : MonoBehaviour
 
     private void ClickDownNormal(Vector2 vPos)
     {
-        int iFrameCount = m_goAnim.GetCurAnim().GetCurPosition();
+        int iFrameCount = m_psAnim.GetCurAnim().GetCurPosition();
 
         m_bPlaying = false;
         StopAnim();
@@ -397,12 +397,12 @@ public class BeatButton : MonoBehaviour
 
         if (bGreat)
         {
-            m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatGreat, -1, 0, 0);
+            m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatGreat, -1, 0, 0);
             iScore = m_iCritScore;
         }
         else
         {
-            m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatCool, -1, 0, 0);
+            m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatCool, -1, 0, 0);
             iScore = m_iScore;
         }
         iScore += m_iAddScore;
@@ -432,7 +432,7 @@ public class BeatButton : MonoBehaviour
 
     private void PlayBomb(int iTimeSpan)
     {
-        m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatBomb, iTimeSpan, 0, 0);
+        m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatBomb, iTimeSpan, 0, 0);
         Invoke("AnimComplete", (iTimeSpan / 1000f) + 0.01f);
     }
 
@@ -487,7 +487,7 @@ public class BeatButton : MonoBehaviour
 
     private void PlayGlide(int iTimeSpan)
     {
-        m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatGlide, iTimeSpan, 0, Unitil.GetTypeAngle(m_iTypeValue));
+        m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatGlide, iTimeSpan, 0, Unitil.GetTypeAngle(m_iTypeValue));
         Invoke("AnimComplete", (iTimeSpan / 1000f) + 0.01f);
     }
 
@@ -535,7 +535,7 @@ public class BeatButton : MonoBehaviour
 
     private void PlayTime(int iTimeSpan)
     {
-        m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatTime, iTimeSpan, 0, 0);
+        m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatTime, iTimeSpan, 0, 0);
         Invoke("AnimComplete", (iTimeSpan / 1000f) + 0.01f);
         m_fTouchTime = -1;
     }
@@ -560,7 +560,7 @@ public class BeatButton : MonoBehaviour
             m_bPlaying = false;
             this.StopAnim();
 
-            m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatTimeSuccess, -1, 0, 0);
+            m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatTimeSuccess, -1, 0, 0);
 
             StartCoroutine(m_Game.BeatSuccess(m_Type, vPos, false, m_iScore + m_iAddScore, true));
             return true;
@@ -574,8 +574,8 @@ public class BeatButton : MonoBehaviour
         Debug.Log("ClickDownTime");
         CancelInvoke("AnimComplete");
         StopAnim();
-        m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatTimeTouch, -1, 0, 0);
-        m_goAnimProgress = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatTimeProgress, m_iTypeValue * 2, -1, 0);
+        m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatTimeTouch, -1, 0, 0);
+        m_psAnimProgress = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatTimeProgress, m_iTypeValue * 2, -1, 0);
         m_fTouchTime = Time.time;
     }
 
@@ -605,7 +605,7 @@ public class BeatButton : MonoBehaviour
 
     private void PlayFury(int iTimeSpan)
     {
-        m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatFury, -1, 0, 0);
+        m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatFury, -1, 0, 0);
         m_ulFuryCount = Unitil.AddChild<UILabel>(gameObject, m_PrefabAnimBeatFuryCount, 0);
         m_ulFuryCount.transform.localScale = new Vector3(120, 120, 1);
         m_ulFuryCount.text = m_iTypeValue.ToString();
@@ -642,7 +642,7 @@ public class BeatButton : MonoBehaviour
             GameObject.DestroyObject(m_ulFuryCount.gameObject);
             m_bPlaying = false;
             this.StopAnim();
-            m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatFurySuccess, -1, 0, 0);
+            m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatFurySuccess, -1, 0, 0);
 
             StartCoroutine(m_Game.BeatSuccess(m_Type, vPos, false, m_iScore + m_iAddScore, true));
         }
@@ -670,13 +670,13 @@ public class BeatButton : MonoBehaviour
 
     private void PlayCut(int iTimeSpan)
     {
-        if (m_goAnim != null)
+        if (m_psAnim != null)
         {
-            m_goAnim.PlayAnim(0);
+            m_psAnim.PlayAnim(0);
         }
         else
         {
-            m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatCut, iTimeSpan, 0, Unitil.GetTypeAngle(m_iTypeValue));
+            m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatCut, iTimeSpan, 0, Unitil.GetTypeAngle(m_iTypeValue));
             Invoke("AnimComplete", (iTimeSpan / 1000f) + 0.01f);
         }
     }
@@ -710,7 +710,7 @@ public class BeatButton : MonoBehaviour
             fScale = 1.5f;
         }
 
-        m_goAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatCutSuccess, -1, 0, Unitil.GetTypeAngle(iAngleType));
+        m_psAnim = Unitil.PlayAnim(gameObject, m_PrefabAnimBeatCutSuccess, -1, 0, Unitil.GetTypeAngle(iAngleType));
         StartCoroutine(m_Game.BeatSuccess(m_Type, vPos, false, (int)((m_iScore + m_iAddScore) * fScale), false));
     }
 
@@ -737,19 +737,19 @@ public class BeatButton : MonoBehaviour
     private void StopAnim()
     {
         CancelInvoke("AnimComplete");
-        if (m_goAnim != null)
+        if (m_psAnim != null)
         {
-            m_goAnim.StopAnim();
-            GameObject.DestroyObject(m_goAnim.gameObject);
-            m_goAnim = null;
+            m_psAnim.StopAnim();
+            GameObject.DestroyObject(m_psAnim.gameObject);
+            m_psAnim = null;
         }
         if (m_ulFuryCount != null)
         {
             GameObject.DestroyObject(m_ulFuryCount.gameObject);
         }
-        if (m_goAnimProgress != null)
+        if (m_psAnimProgress != null)
         {
-            GameObject.DestroyObject(m_goAnimProgress.gameObject);
+            GameObject.DestroyObject(m_psAnimProgress.gameObject);
         }
     }
 

@@ -33,10 +33,10 @@ public class MusicDraggablePanel : UIDraggablePanel
 	{
 		m_Items.Clear();
 		
-		Transform tfrom = gameObject.transform.GetChild(0);
-		for (int i = 0; i < tfrom.childCount; ++i)
+		Transform transItems = gameObject.transform.GetChild(0);
+		for (int i = 0; i < transItems.childCount; ++i)
 		{
-			m_Items.Add(tfrom.GetChild(i));
+			m_Items.Add(transItems.GetChild(i));
 		}
 		
 		m_Items.Sort(SortByName);
@@ -54,9 +54,9 @@ public class MusicDraggablePanel : UIDraggablePanel
 			return;
 		}
 
-		MusicDraggableItem tfrom = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
-		MusicConf MC = Conf.Instance.m_MusicConfPool.Get(tfrom.Index);
-		Conf.Instance.m_iSoundItem = tfrom.Index;
+		MusicDraggableItem item = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
+		MusicConf MC = Conf.Instance.m_MusicConfPool.Get(item.Index);
+		Conf.Instance.m_iSoundItem = item.Index;
 		if (MC == null)
 		{
 			return;
@@ -67,8 +67,8 @@ public class MusicDraggablePanel : UIDraggablePanel
 		
 		Conf.Instance.Pause = true;
 		Conf.Instance.m_MusicConfPool.ID = MC.ID;
-		Conf.Instance.m_MusicConfPool.Hard = tfrom.Hard;
-		Conf.Instance.m_MusicConfPool.SaveMenuItemIndex(tfrom.Index);
+		Conf.Instance.m_MusicConfPool.Hard = item.Hard;
+		Conf.Instance.m_MusicConfPool.SaveMenuItemIndex(item.Index);
 		
 		NGUITools.PlaySound(m_alButton);
 		
@@ -83,64 +83,64 @@ public class MusicDraggablePanel : UIDraggablePanel
 	
 	public void OnHard0Click()
 	{
-		MusicDraggableItem tfrom = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
-		if (tfrom.Hard == 0)
+		MusicDraggableItem item = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
+		if (item.Hard == 0)
 		{
 			return;
 		}
-        tfrom.OnHard0Click();
+        item.OnHard0Click();
 	}
 	
 	public void OnHard1Click()
 	{
-		MusicDraggableItem tfrom = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
-		if (tfrom.Hard == 1)
+		MusicDraggableItem item = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
+		if (item.Hard == 1)
 		{
 			return;
 		}
-        tfrom.OnHard1Click();
+        item.OnHard1Click();
 	}
 	
 	public void OnHard2Click()
 	{
-		MusicDraggableItem tfrom = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
-		if (tfrom.Hard == 2)
+		MusicDraggableItem item = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
+		if (item.Hard == 2)
 		{
 			return;
 		}
-        tfrom.OnHard2Click();
+        item.OnHard2Click();
 	}
 	
 	public void OnBombClick()
 	{
-		MusicDraggableItem tfrom = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
-        tfrom.OnBombClick();
+		MusicDraggableItem item = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
+        item.OnBombClick();
 	}
 	
 	public void OnReplayClick()
 	{
-		MusicDraggableItem tfrom = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
+		MusicDraggableItem item = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
 		
-		MusicConf MC = Conf.Instance.m_MusicConfPool.Get(tfrom.Index);
+		MusicConf MC = Conf.Instance.m_MusicConfPool.Get(item.Index);
 		if (MC == null)
 		{
 			return;
 		}
-		string temp = Conf.Instance.m_ConfAndroid.GPYPath + "Game" + MC.ID;
-		if (tfrom.Hard == 0)
+		string strGPYFile = Conf.Instance.m_ConfAndroid.GPYPath + "Game" + MC.ID;
+		if (item.Hard == 0)
 		{
-			temp += "A";
+			strGPYFile += "A";
 		}
-		else if (tfrom.Hard == 1)
+		else if (item.Hard == 1)
 		{
-			temp += "B";
+			strGPYFile += "B";
 		}
-		else if (tfrom.Hard == 2)
+		else if (item.Hard == 2)
 		{
-			temp += "C";
+			strGPYFile += "C";
 		}
-		temp += ".gpy";
-		if (!Conf.Instance.m_RePlay.Read(temp))
+		strGPYFile += ".gpy";
+		if (!Conf.Instance.m_RePlay.Read(strGPYFile))
 		{
 			return;
 		}
@@ -186,15 +186,15 @@ public class MusicDraggablePanel : UIDraggablePanel
 	
 	public void OnRankClick()
 	{
-		MusicDraggableItem tfrom = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
-		MusicConf MC = Conf.Instance.m_MusicConfPool.Get(tfrom.Index);
+		MusicDraggableItem item = m_Items[m_iCellMain].GetComponent<MusicDraggableItem>();
+		MusicConf MC = Conf.Instance.m_MusicConfPool.Get(item.Index);
 		if (MC == null)
 		{
 			return;
 		}
 		
 		Rank rank = Unitil.AddChild<Rank>(GameObject.Find("/UI Root (3D)"), m_PrefabRank,-500.0f);
-		rank.Show(MC.ID, tfrom.Hard,0,0,0,0,0,false,-1,-1,-5.0f,false);
+		rank.Show(MC.ID, item.Hard,0,0,0,0,0,false,-1,-1,-5.0f,false);
 	}
 	
 	//移动

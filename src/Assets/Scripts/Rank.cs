@@ -235,16 +235,16 @@ public class Rank : MonoBehaviour
 
     public void OnLeftClick()
     {
-        int iMaxPage = Mathf.Max(m_iPage - 1, 0);
+        int iPage = Mathf.Max(m_iPage - 1, 0);
         m_goLeft.SetActiveRecursively(false);
         m_goRight.SetActiveRecursively(true);
-        if (m_iPage == iMaxPage)
+        if (m_iPage == iPage)
         {
             return;
         }
         m_goLeft.SetActiveRecursively(true);
 
-        m_iPage = iMaxPage;
+        m_iPage = iPage;
         InitRank();
     }
 
@@ -255,16 +255,16 @@ public class Rank : MonoBehaviour
         {
             iMaxPage = iMaxPage + 1;
         }
-        int iMin = Mathf.Max(Mathf.Min(m_iPage + 1, iMaxPage - 1), 0);
+        int iPage = Mathf.Max(Mathf.Min(m_iPage + 1, iMaxPage - 1), 0);
         m_goLeft.SetActiveRecursively(true);
         m_goRight.SetActiveRecursively(false);
-        if (m_iPage == iMin)
+        if (m_iPage == iPage)
         {
             return;
         }
         m_goRight.SetActiveRecursively(true);
 
-        m_iPage = iMin;
+        m_iPage = iPage;
         InitRank();
     }
 
@@ -564,18 +564,18 @@ public class Rank : MonoBehaviour
             m_usTip.spriteName = "LoadTip1";
             m_usTip.MakePixelPerfect();
         }
-        RankNet ldn = new RankNet("rank.example", 6100, Conf.Instance.m_ConfAndroid.Uuid, m_Ranks);
-        ldn.UpRankLoad(iID, iHard, iScore, iHit, iMaxHit, iMis, iBomb, FileContent);
-        while (ldn.Progress >= 1 && ldn.Progress < 10)
+        RankNet rankNet = new RankNet("rank.example", 6100, Conf.Instance.m_ConfAndroid.Uuid, m_Ranks);
+        rankNet.UpRankLoad(iID, iHard, iScore, iHit, iMaxHit, iMis, iBomb, FileContent);
+        while (rankNet.Progress >= 1 && rankNet.Progress < 10)
         {
             yield return 0;
         }
 
-        if (ldn.Progress >= 10)
+        if (rankNet.Progress >= 10)
         {
-            m_iPos = ldn.Pos;
-            m_iUploadPos = ldn.UploadPos;
-            m_iLePoint = ldn.LePoint;
+            m_iPos = rankNet.Pos;
+            m_iUploadPos = rankNet.UploadPos;
+            m_iLePoint = rankNet.LePoint;
             {
                 m_goLoad.SetActiveRecursively(false);
                 m_goUI.SetActiveRecursively(true);

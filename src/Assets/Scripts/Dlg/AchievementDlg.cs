@@ -29,23 +29,23 @@ public class AchievementDlg: MonoBehaviour
         m_bTip = bTip;
         m_iPos = iPos;
 
-        UISprite iLogo = Unitil.FindChildTransformComponent<UISprite>(gameObject, "Logo");
-        UILabel iName = Unitil.FindChildTransformComponent<UILabel>(gameObject, "Name");
-        UILabel iTime = Unitil.FindChildTransformComponent<UILabel>(gameObject, "Time");
-        UILabel iInfo = Unitil.FindChildTransformComponent<UILabel>(gameObject, "Info");
-        UILabel iScore = Unitil.FindChildTransformComponent<UILabel>(gameObject, "Score");
-        UILabel iLePoint = Unitil.FindChildTransformComponent<UILabel>(gameObject, "LePoint");
+        UISprite usLogo = Unitil.FindChildTransformComponent<UISprite>(gameObject, "Logo");
+        UILabel ulName = Unitil.FindChildTransformComponent<UILabel>(gameObject, "Name");
+        UILabel ulTime = Unitil.FindChildTransformComponent<UILabel>(gameObject, "Time");
+        UILabel ulInfo = Unitil.FindChildTransformComponent<UILabel>(gameObject, "Info");
+        UILabel ulScore = Unitil.FindChildTransformComponent<UILabel>(gameObject, "Score");
+        UILabel ulLePoint = Unitil.FindChildTransformComponent<UILabel>(gameObject, "LePoint");
 
-        AchievementItem iData = Conf.Instance.m_AchievementPool.GetItem(m_iID);
+        AchievementItem item = Conf.Instance.m_AchievementPool.GetItem(m_iID);
 
-        iLogo.spriteName = "Achievement" + (m_iID + 1).ToString("D2");
-        iName.text = iData.Name;
-        iTime.text = iData.Time;
-        iInfo.text = iData.Info;
-        iScore.text = iData.Score.ToString();
-        iLePoint.text = iData.LePoint.ToString();
+        usLogo.spriteName = "Achievement" + (m_iID + 1).ToString("D2");
+        ulName.text = item.Name;
+        ulTime.text = item.Time;
+        ulInfo.text = item.Info;
+        ulScore.text = item.Score.ToString();
+        ulLePoint.text = item.LePoint.ToString();
 
-        iTime.enabled = iData.Success;
+        ulTime.enabled = item.Success;
 
         if (m_bTip)
         {
@@ -59,11 +59,11 @@ public class AchievementDlg: MonoBehaviour
     {
         if (m_bTip)
         {
-            Game iGame = Unitil.FindComponent<Game>("/UI Root (3D)/");
+            Game game = Unitil.FindComponent<Game>("/UI Root (3D)/");
 
-            if (iGame)
+            if (game)
             {
-                iGame.m_iAchievementTips[m_iPos] -= 1;
+                game.m_iAchievementTips[m_iPos] -= 1;
             }
         }
 
