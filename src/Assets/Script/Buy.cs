@@ -587,7 +587,7 @@ public class Buy : MonoBehaviour
 	{
 		yield return 0;
 		
-		m_usProgressBar.sliderValue = (float)iPos / 9f;
+		m_usProgressBar.sliderValue = iPos / 9f;
 	
 		yield return 0;
 		
@@ -596,7 +596,7 @@ public class Buy : MonoBehaviour
 		print ("----" + strUrl + "//////" + strFile);
 		while ( (m_www != null) && (!m_www.isDone) )
 		{
-			m_usProgressBar.sliderValue = (float)iPos / 9f + (float)m_www.progress / fStep;
+			m_usProgressBar.sliderValue = iPos / 9f + m_www.progress / fStep;
 			
 			yield return 0;
 		}

@@ -16,7 +16,7 @@ public class StoreGlideItem : MonoBehaviour
 		{
 			lock(this)
 			{
-				m_iIndex = (int)value;
+				m_iIndex = value;
 			}
 		}
 		get
@@ -96,36 +96,36 @@ public class StoreGlideItem : MonoBehaviour
 	
 	public void DownLoad( StoreItem si )
 	{
-		UISprite utInstall = Unitil.FindChildTransformComponent<UISprite>( gameObject, "Sprite (Install)" );
+		UISprite usInstall = Unitil.FindChildTransformComponent<UISprite>( gameObject, "Sprite (Install)" );
 		
-		UISprite utLePoint = Unitil.FindChildTransformComponent<UISprite>( gameObject, "Sprite (LePoint)" );
+		UISprite usLePoint = Unitil.FindChildTransformComponent<UISprite>( gameObject, "Sprite (LePoint)" );
 		
-		UISprite utNew = Unitil.FindChildTransformComponent<UISprite>( gameObject, "Sprite (New)" );
+		UISprite usNew = Unitil.FindChildTransformComponent<UISprite>( gameObject, "Sprite (New)" );
 		
 		UILabel ulLePoint = Unitil.FindChildTransformComponent<UILabel>( gameObject, "LePoint" );
 		
 		if ( si.Install )
 		{
-			utInstall.enabled = true;
+			usInstall.enabled = true;
 			
-			utLePoint.enabled = false;
+			usLePoint.enabled = false;
 						
 			ulLePoint.enabled = false;
 		}
 		else
 		{
-			utInstall.enabled = false;
+			usInstall.enabled = false;
 		}
 		
 		if ( si.Buy )
 		{
-			utLePoint.enabled = false;
+			usLePoint.enabled = false;
 						
 			ulLePoint.enabled = false;
 		}
 		else if ( ( si.PriceType == 1 ) || ( si.PriceType == 2 ) )
 		{
-			utLePoint.enabled = true;
+			usLePoint.enabled = true;
 						
 			ulLePoint.enabled = true;
 			
@@ -133,14 +133,14 @@ public class StoreGlideItem : MonoBehaviour
 		}
 		else if ( ( si.PriceType >= 101 ) && ( si.PriceType <= 200 ) )
 		{
-			utLePoint.enabled = true;
+			usLePoint.enabled = true;
 						
 			ulLePoint.enabled = true;
 			
 			ulLePoint.text = si.Price.ToString();
 		}
 		
-		utNew.enabled = si.FileNew;
+		usNew.enabled = si.FileNew;
 	}
 	
 	public Texture2D GetLogo()

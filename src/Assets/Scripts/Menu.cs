@@ -22,18 +22,18 @@ public class Menu : MonoBehaviour
             Camera.main.transform.localPosition = new Vector3(0, 9, Camera.main.transform.localPosition.z);
         }
 
-        GameObject go1 = GameObject.Find(@"/UI Root (3D)/PanelTopRight/Achievement");
-        UILabel label1 = go1.GetComponent<UILabel>();
-        label1.text = Conf.Instance.m_AchievementPool.GetScore().ToString();
+        GameObject goAchievement = GameObject.Find(@"/UI Root (3D)/PanelTopRight/Achievement");
+        UILabel ulAchievement = goAchievement.GetComponent<UILabel>();
+        ulAchievement.text = Conf.Instance.m_AchievementPool.GetScore().ToString();
 
-        GameObject go2 = GameObject.Find(@"/UI Root (3D)/PanelMusic");
+        GameObject goMusic = GameObject.Find(@"/UI Root (3D)/PanelMusic");
         
-        MusicDraggablePanel MusicInit = go2.GetComponent<MusicDraggablePanel>();
-        MusicInit.Init();
+        MusicDraggablePanel musicPanel = goMusic.GetComponent<MusicDraggablePanel>();
+        musicPanel.Init();
 
-        GameObject go3 = GameObject.Find(@"/UI Root (3D)/PanelAchievement");        
-        AchievementDraggablePanel AchievementInit = go3.GetComponent<AchievementDraggablePanel>();
-        AchievementInit.Init();
+        GameObject goAchievementPanel = GameObject.Find(@"/UI Root (3D)/PanelAchievement");        
+        AchievementDraggablePanel achievementPanel = goAchievementPanel.GetComponent<AchievementDraggablePanel>();
+        achievementPanel.Init();
 
         SetLePoint(); 
      
@@ -47,24 +47,24 @@ public class Menu : MonoBehaviour
 
     private void ShowChoise()
     {
-        bool show1 = PlayerPrefs.GetInt("Menu_" + Conf.Instance.Ver + "_Help1", 0) == 1 ? false : true;
-        if (show1)
+        bool bShow = PlayerPrefs.GetInt("Menu_" + Conf.Instance.Ver + "_Help1", 0) == 1 ? false : true;
+        if (bShow)
         {
-            GameObject go = Unitil.AddChild(gameObject, m_PrefabHelp1, new Vector3(0, 0, -800));
+            Unitil.AddChild(gameObject, m_PrefabHelp1, new Vector3(0, 0, -800));
         }
         else
         {
-            show1 = PlayerPrefs.GetInt("Menu_" + Conf.Instance.Ver + "_Help2", 0) == 1 ? false : true;
-            if (show1)
+            bShow = PlayerPrefs.GetInt("Menu_" + Conf.Instance.Ver + "_Help2", 0) == 1 ? false : true;
+            if (bShow)
             {
-                GameObject go = Unitil.AddChild(gameObject, m_PrefabHelp2, new Vector3(0, 0, -800));
+                Unitil.AddChild(gameObject, m_PrefabHelp2, new Vector3(0, 0, -800));
             }
             else
             {
-                show1 = PlayerPrefs.GetInt("Menu_" + Conf.Instance.Ver + "_Help3", 0) == 1 ? false : true;
-                if (show1)
+                bShow = PlayerPrefs.GetInt("Menu_" + Conf.Instance.Ver + "_Help3", 0) == 1 ? false : true;
+                if (bShow)
                 {
-                    GameObject go = Unitil.AddChild(gameObject, m_PrefabHelp3, new Vector3(0, 0, -800));
+                    Unitil.AddChild(gameObject, m_PrefabHelp3, new Vector3(0, 0, -800));
                 }
             }
         }

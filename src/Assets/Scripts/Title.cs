@@ -59,7 +59,7 @@ public class Title : MonoBehaviour
         System.Security.Cryptography.SHA1 sha = new System.Security.Cryptography.SHA1CryptoServiceProvider();
         string hashText = BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.Default.GetBytes(codestr)));
         hashText = hashText.Replace("-", string.Empty).ToLower();
-        WWW ww = NGUITools.OpenURL(Conf.m_strWeb + "/TitleAdsClick?strUserUuid=" + Conf.Instance.m_ConfAndroid.Uuid + "&iPlatform=" + Conf.iPlatform + "&strCode=" + hashText);
+        NGUITools.OpenURL(Conf.m_strWeb + "/TitleAdsClick?strUserUuid=" + Conf.Instance.m_ConfAndroid.Uuid + "&iPlatform=" + Conf.iPlatform + "&strCode=" + hashText);
         Application.OpenURL("http://m.baidu.com/app?action=content&uid=YOUR_UID&from=wise_web&ssid=0&bd_page_type=1&pu=sz@1320_224#docid=YOUR_DOCID");
     }
 
@@ -156,7 +156,7 @@ public class Title : MonoBehaviour
         System.Security.Cryptography.SHA1 sha = new System.Security.Cryptography.SHA1CryptoServiceProvider();
         string hashText = BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.Default.GetBytes(codestr)));
         hashText = hashText.Replace("-", string.Empty).ToLower();
-        WWW ww = NGUITools.OpenURL(Conf.m_strWeb + "/UserExitGame?strDuration=" + timeDiffStr(ts.TotalMilliseconds) + "&strUserUuid=" + Conf.Instance.m_ConfAndroid.Uuid + "&iPlatform=" + Conf.iPlatform + "&strCode=" + hashText);
+        NGUITools.OpenURL(Conf.m_strWeb + "/UserExitGame?strDuration=" + timeDiffStr(ts.TotalMilliseconds) + "&strUserUuid=" + Conf.Instance.m_ConfAndroid.Uuid + "&iPlatform=" + Conf.iPlatform + "&strCode=" + hashText);
         StopMuisc();
         Conf.Instance.m_ConfAndroid.U3DExit();
         Application.Quit();
@@ -402,10 +402,10 @@ public class TitleDraggablePanel : UIDraggablePanel
     {
         mTrans.localPosition += relative;
 
-        Vector4 xxx = mPanel.clipRange;
-        xxx.x -= relative.x;
-        xxx.y -= relative.y;
-        mPanel.clipRange = xxx;
+        Vector4 clip = mPanel.clipRange;
+        clip.x -= relative.x;
+        clip.y -= relative.y;
+        mPanel.clipRange = clip;
         UpdatePlane();
         m_bMoveing = true;
     }

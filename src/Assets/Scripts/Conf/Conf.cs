@@ -203,7 +203,7 @@ public class Conf : MonoBehaviour {
     bool m_bGamePause = false;
     #endregion
 
-    #region 成员数据(2)
+    #region 成员数据
     public MusicConfPool m_MusicConfPool = new MusicConfPool();
     public AchievementPool m_AchievementPool = new AchievementPool();
     public ConfAndroid m_ConfAndroid = new ConfAndroid();
@@ -532,7 +532,7 @@ public class Conf : MonoBehaviour {
         SHA1 sha1 = new SHA1CryptoServiceProvider();
         string strSHA1 = BitConverter.ToString(sha1.ComputeHash(Encoding.Default.GetBytes(strEncoding)));
         strSHA1 = strSHA1.Replace("-", string.Empty).ToLower();
-        WWW wwwWebService = NGUITools.OpenURL(m_strWeb + "/EarnLePoint?iLePoint=" + iLePoint + "&iEarnWay=" + 3 + "&strUserUuid=" + Conf.Instance.m_ConfAndroid.Uuid + "&iPlatform=" + iPlatform + "&strCode=" + strSHA1);
+        NGUITools.OpenURL(m_strWeb + "/EarnLePoint?iLePoint=" + iLePoint + "&iEarnWay=" + 3 + "&strUserUuid=" + Conf.Instance.m_ConfAndroid.Uuid + "&iPlatform=" + iPlatform + "&strCode=" + strSHA1);
         Conf.Instance.m_ConfAndroid.ShowInfo("提示", "恭喜你,获得" + iLePoint + "乐币.", "确定");
         Conf.Instance.m_cdGlobal.AddLePoint(iLePoint);
         // 刷新UI
@@ -571,7 +571,7 @@ public class Conf : MonoBehaviour {
             SHA1 sha1 = new SHA1CryptoServiceProvider();
             string strSHA1 = BitConverter.ToString(sha1.ComputeHash(Encoding.Default.GetBytes(strEncoding)));
             strSHA1 = strSHA1.Replace("-", string.Empty).ToLower();
-            WWW wwwWebService = NGUITools.OpenURL(m_strWeb + "/EarnLePoint?iLePoint=" + Money + "&iEarnWay=" + 3 + "&strUserUuid=" + Conf.Instance.m_ConfAndroid.Uuid + "&iPlatform=" + iPlatform + "&strCode=" + strSHA1);
+            NGUITools.OpenURL(m_strWeb + "/EarnLePoint?iLePoint=" + Money + "&iEarnWay=" + 3 + "&strUserUuid=" + Conf.Instance.m_ConfAndroid.Uuid + "&iPlatform=" + iPlatform + "&strCode=" + strSHA1);
             Conf.Instance.m_ConfAndroid.ShowInfo("提示", "恭喜你,获得" + m_LePoint + "乐币.", "确定");
             Conf.Instance.m_cdGlobal.AddLePoint(m_LePoint);
             // 刷新UI
