@@ -6,16 +6,16 @@ using System.Collections;
 public class MusicDraggableItem : MonoBehaviour
 {
     private int m_iHard;
-    private UILabel m_utTime;
+    private UILabel m_ulTime;
     private UITexture m_utName;
     private static UITexture m_utLogo;
     public UITexture m_utLogoSmall;
-    private static UILabel m_utChoiseTime;
-    private static UILabel m_utChoiseSeg;
-    private static UILabel m_utChoiseScore;
-    private static UILabel m_utChoiseHit;
-    private static UILabel m_utChoiseMaxHit;
-    private static UILabel m_utChoiseMis;
+    private static UILabel m_ulChoiseTime;
+    private static UILabel m_ulChoiseSeg;
+    private static UILabel m_ulChoiseScore;
+    private static UILabel m_ulChoiseHit;
+    private static UILabel m_ulChoiseMaxHit;
+    private static UILabel m_ulChoiseMis;
     private static UISlicedSprite m_usChoiseBomb;
     private static UISprite m_usChoiseBombForbit;
     private static UISlicedSprite m_usChoiseRank;
@@ -72,17 +72,17 @@ public class MusicDraggableItem : MonoBehaviour
 
     void Awake()
     {
-        m_utTime = Unitil.FindChildTransformComponent<UILabel>(gameObject, "Time");
+        m_ulTime = Unitil.FindChildTransformComponent<UILabel>(gameObject, "Time");
         m_utName = Unitil.FindChildTransformComponent<UITexture>(gameObject, "Name");
         if (m_utLogo == null)
         {
             m_utLogo = Unitil.FindComponent<UITexture>("/UI Root (3D)/PanelSong/PanelLogo/Logo");
-            m_utChoiseTime = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/Time");
-            m_utChoiseSeg = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/Seg");
-            m_utChoiseScore = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/Score");
-            m_utChoiseHit = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/Hit");
-            m_utChoiseMaxHit = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/MaxHit");
-            m_utChoiseMis = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/Mis");
+            m_ulChoiseTime = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/Time");
+            m_ulChoiseSeg = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/Seg");
+            m_ulChoiseScore = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/Score");
+            m_ulChoiseHit = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/Hit");
+            m_ulChoiseMaxHit = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/MaxHit");
+            m_ulChoiseMis = Unitil.FindComponent<UILabel>("/UI Root (3D)/PanelSong/PanelCount/Mis");
             m_usChoiseBomb = Unitil.FindComponent<UISlicedSprite>("/UI Root (3D)/PanelSong/Bomb/Background");
             m_usChoiseBombForbit = Unitil.FindComponent<UISprite>("/UI Root (3D)/PanelSong/Bomb/Sprite (Forbit)");
             m_usChoiseRank = Unitil.FindComponent<UISlicedSprite>("/UI Root (3D)/PanelSong/Rank/Background");
@@ -158,7 +158,7 @@ public class MusicDraggableItem : MonoBehaviour
     public void Set(int iIndex, bool bMain)
     {
         m_iIndex = iIndex;
-        if (m_utTime == null || m_utName == null)
+        if (m_ulTime == null || m_utName == null)
         {
             return;
         }
@@ -189,11 +189,11 @@ public class MusicDraggableItem : MonoBehaviour
     public IEnumerator Init(int iIndex, bool bMain)
     {
         m_utName.enabled = false;
-        m_utTime.enabled = false;
+        m_ulTime.enabled = false;
         MusicConf conf = Conf.Instance.m_MusicConfPool.Get(iIndex);
         if (conf == null)
         {
-            m_utTime.text = string.Empty;
+            m_ulTime.text = string.Empty;
             if (!m_bLastNameResources && m_utName.material.mainTexture)
             {
                 Destroy(m_utName.material.mainTexture);
@@ -211,7 +211,7 @@ public class MusicDraggableItem : MonoBehaviour
         }
         else
         {
-            m_utTime.text = conf.TimeFormat;
+            m_ulTime.text = conf.TimeFormat;
 
             int iStar = 0;
             if (conf.Get(2) != null) iStar += 3;
@@ -392,12 +392,12 @@ public class MusicDraggableItem : MonoBehaviour
         CancelInvoke("SetHardMove");
 
         m_utLogo.enabled = false;
-        m_utChoiseTime.enabled = false;
-        m_utChoiseSeg.enabled = false;
-        m_utChoiseScore.enabled = false;
-        m_utChoiseHit.enabled = false;
-        m_utChoiseMaxHit.enabled = false;
-        m_utChoiseMis.enabled = false;
+        m_ulChoiseTime.enabled = false;
+        m_ulChoiseSeg.enabled = false;
+        m_ulChoiseScore.enabled = false;
+        m_ulChoiseHit.enabled = false;
+        m_ulChoiseMaxHit.enabled = false;
+        m_ulChoiseMis.enabled = false;
         m_usChoiseBomb.enabled = false;
         m_usChoiseBombForbit.enabled = false;
         m_usChoiseRank.enabled = false;
@@ -473,21 +473,21 @@ public class MusicDraggableItem : MonoBehaviour
 
             yield return 0;
 
-            m_utChoiseTime.text = conf.TimeFormat;
-            m_utChoiseSeg.text = item.SegCount.ToString();
-            m_utChoiseScore.text = item.Score.ToString();
-            m_utChoiseHit.text = item.Hit.ToString();
-            m_utChoiseMaxHit.text = item.MaxHit.ToString();
-            m_utChoiseMis.text = item.Mis.ToString();
+            m_ulChoiseTime.text = conf.TimeFormat;
+            m_ulChoiseSeg.text = item.SegCount.ToString();
+            m_ulChoiseScore.text = item.Score.ToString();
+            m_ulChoiseHit.text = item.Hit.ToString();
+            m_ulChoiseMaxHit.text = item.MaxHit.ToString();
+            m_ulChoiseMis.text = item.Mis.ToString();
 
             m_utLogo.enabled = true;
             m_utLogoSmall.enabled = true;
-            m_utChoiseTime.enabled = true;
-            m_utChoiseSeg.enabled = true;
-            m_utChoiseScore.enabled = true;
-            m_utChoiseHit.enabled = true;
-            m_utChoiseMaxHit.enabled = true;
-            m_utChoiseMis.enabled = true;
+            m_ulChoiseTime.enabled = true;
+            m_ulChoiseSeg.enabled = true;
+            m_ulChoiseScore.enabled = true;
+            m_ulChoiseHit.enabled = true;
+            m_ulChoiseMaxHit.enabled = true;
+            m_ulChoiseMis.enabled = true;
             m_usChoiseBomb.enabled = true;
             m_usChoiseRank.enabled = true;
             m_usChoiseBombForbit.enabled = !item.UseBomb;
@@ -592,7 +592,7 @@ public class MusicDraggableItem : MonoBehaviour
 
     public void SetMenu()
     {
-        m_utTime.enabled = true;
+        m_ulTime.enabled = true;
         m_utName.MakePixelPerfectPer(1f, 1f);
         Unitil.SetXY(m_utName.gameObject, -120, 0);
     }
@@ -630,11 +630,11 @@ public class MusicDraggableItem : MonoBehaviour
         }
 
         m_iHard = 0;
-        m_utChoiseSeg.text = item.SegCount.ToString();
-        m_utChoiseScore.text = item.Score.ToString();
-        m_utChoiseHit.text = item.Hit.ToString();
-        m_utChoiseMaxHit.text = item.MaxHit.ToString();
-        m_utChoiseMis.text = item.Mis.ToString();
+        m_ulChoiseSeg.text = item.SegCount.ToString();
+        m_ulChoiseScore.text = item.Score.ToString();
+        m_ulChoiseHit.text = item.Hit.ToString();
+        m_ulChoiseMaxHit.text = item.MaxHit.ToString();
+        m_ulChoiseMis.text = item.Mis.ToString();
         m_usChoiseBombForbit.enabled = !item.UseBomb;
 
         string strGPYFile = Conf.Instance.m_ConfAndroid.GPYPath + "Game" + conf.ID;
@@ -681,11 +681,11 @@ public class MusicDraggableItem : MonoBehaviour
         }
 
         m_iHard = 1;
-        m_utChoiseSeg.text = item.SegCount.ToString();
-        m_utChoiseScore.text = item.Score.ToString();
-        m_utChoiseHit.text = item.Hit.ToString();
-        m_utChoiseMaxHit.text = item.MaxHit.ToString();
-        m_utChoiseMis.text = item.Mis.ToString();
+        m_ulChoiseSeg.text = item.SegCount.ToString();
+        m_ulChoiseScore.text = item.Score.ToString();
+        m_ulChoiseHit.text = item.Hit.ToString();
+        m_ulChoiseMaxHit.text = item.MaxHit.ToString();
+        m_ulChoiseMis.text = item.Mis.ToString();
         m_usChoiseBombForbit.enabled = !item.UseBomb;
 
         string strGPYFile = Conf.Instance.m_ConfAndroid.GPYPath + "Game" + conf.ID;
@@ -732,11 +732,11 @@ public class MusicDraggableItem : MonoBehaviour
         }
 
         m_iHard = 2;
-        m_utChoiseSeg.text = item.SegCount.ToString();
-        m_utChoiseScore.text = item.Score.ToString();
-        m_utChoiseHit.text = item.Hit.ToString();
-        m_utChoiseMaxHit.text = item.MaxHit.ToString();
-        m_utChoiseMis.text = item.Mis.ToString();
+        m_ulChoiseSeg.text = item.SegCount.ToString();
+        m_ulChoiseScore.text = item.Score.ToString();
+        m_ulChoiseHit.text = item.Hit.ToString();
+        m_ulChoiseMaxHit.text = item.MaxHit.ToString();
+        m_ulChoiseMis.text = item.Mis.ToString();
         m_usChoiseBombForbit.enabled = !item.UseBomb;
 
         string strGPYFile = Conf.Instance.m_ConfAndroid.GPYPath + "Game" + conf.ID;
