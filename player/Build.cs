@@ -3,7 +3,7 @@
 using System;
 using UnityEngine;
 
-public static class B
+public static class Build
 {
     // 在 parent 下建立对象 (parent 为 null 时是根), 位置为 (x, y, z)
     public static GameObject Go(string strName, GameObject parent, float x = 0, float y = 0, float z = 0)
